@@ -171,7 +171,7 @@ namespace AppServer
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
         {
             Servir("AS_GetRecords", ProviderName, Count, CommandText, Params);
-            var filas = Filas(CommandText == "" ? "select * from " + Tabla(ProviderName) : CommandText, CommandText == "" ? new object[0] : Params, Count);
+            var filas = Filas(CommandText == "" ? "select * from " + Tabla(ProviderName) : CommandText, Params, Count);
             RecsOut = filas.Count;
             return Paquete(filas);
         }
