@@ -55,21 +55,15 @@ namespace KBpPagveBD
             }
             catch (CommunicationException e)
             {
+                // The server may have applied the delta before the connection dropped, so it is not
+                // sent again: the session is restored and the caller is told.
                 InicializaServer();
-                var response = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (response == null)
-                    return DBNull.Value;
-                else
-                    return response;
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
             }
             catch (TimeoutException e)
             {
                 InicializaServer();
-                var response = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (response == null)
-                    return DBNull.Value;
-                else
-                    return response;
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -305,12 +299,14 @@ namespace KBpPagveBD
 
         /// <summary>
         /// Stores the arguments so InicializaServer can rebuild the same endpoint later. Each call
-        /// replaces the channel in com, and the previous channel is not closed here.
+        /// replaces the channel in com and aborts the previous channel.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
 
             KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerWcfContract> serviceWrapper = new ServiceWrapper<ServiceReference.IAppServerWcfContract>(valueA, valueB);
             com = serviceWrapper.Channel;

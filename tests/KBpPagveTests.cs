@@ -1,10 +1,14 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using AppServer;
 using KBpPagveBD;
+using KBpPagveBD.ServiceReference;
 using Xunit;
 
 // Each test hosts the stand-in application server on the same port, so they run one after another.
@@ -38,6 +42,21 @@ public class KBpPagveTests : IDisposable
     {
         host.Close();
         host = Servidor.Host(Puerto);
+    }
+
+    // Moves the server behind a Corte on the same address and logs kb in again through it, with
+    // the server's next reply to be cut.
+    Corte Cortar()
+    {
+        host.Close();
+        host = new ServiceHost(typeof(Servidor));
+        host.AddServiceEndpoint(typeof(IAppServerWcfContract), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + Puerto + "/", new Uri("net.tcp://127.0.0.1:" + (Puerto + 1) + "/"));
+        host.Open();
+        var corte = new Corte(Puerto);
+        kb.Set_Appserver("localhost", Puerto.ToString());
+        Login("ana");
+        corte.Cortar = true;
+        return corte;
     }
 
     static string Ultima()
@@ -130,13 +149,15 @@ public class KBpPagveTests : IDisposable
     }
 
     [Fact]
-    public void AS_ApplyUpdates_da_DBNull_si_todo_se_aplica()
+    public void AS_ApplyUpdates_da_DBNull_si_todo_se_aplica_y_no_repite_tras_un_corte()
     {
         Sql("create table t_apl (a, b)");
         int errores;
         Assert.Equal(DBNull.Value, kb.AS_ApplyUpdates("t_apl", "1\tx\n2\ty", 0, out errores, ref owner));
         Assert.Equal(0, errores);
-        Assert.Equal(2, Sql("select * from t_apl").Length);
+        using (Cortar())
+            Assert.Throws<COMException>(() => kb.AS_ApplyUpdates("t_apl", "3\tz", 0, out errores, ref owner));
+        Assert.Equal(3, Sql("select * from t_apl").Length);
     }
 
     [Fact]
@@ -221,5 +242,59 @@ public class KBpPagveTests : IDisposable
         Assert.Throws<InvalidCastException>(() => kb.AS_DataRequest("p", "x"));
         var e = Assert.Throws<COMException>(() => kb.EjecutarSQL("select 1", out salida, out error));
         Assert.Contains("System.InvalidCastException", e.Message);
+    }
+}
+
+// Passes the connections on a port to the server on the next one, as the network does. With
+// Cortar set, it drops the connection in place of the server's next reply, once the server has
+// served the call.
+class Corte : IDisposable
+{
+    public volatile bool Cortar;
+    TcpListener escucha;
+
+    public Corte(int puerto)
+    {
+        escucha = new TcpListener(IPAddress.Loopback, puerto);
+        escucha.Start();
+        new Thread(() =>
+        {
+            try
+            {
+                while (true)
+                {
+                    var cliente = escucha.AcceptTcpClient();
+                    var servidor = new TcpClient("127.0.0.1", puerto + 1);
+                    Pasar(cliente, servidor, false);
+                    Pasar(servidor, cliente, true);
+                }
+            }
+            catch (SocketException) { }
+        }) { IsBackground = true }.Start();
+    }
+
+    void Pasar(TcpClient de, TcpClient a, bool respuestas)
+    {
+        new Thread(() =>
+        {
+            var datos = new byte[65536];
+            int n;
+            try
+            {
+                while ((n = de.GetStream().Read(datos, 0, datos.Length)) > 0)
+                {
+                    if (respuestas && Cortar) { Cortar = false; break; }
+                    a.GetStream().Write(datos, 0, n);
+                }
+            }
+            catch (Exception) { }
+            de.Close();
+            a.Close();
+        }) { IsBackground = true }.Start();
+    }
+
+    public void Dispose()
+    {
+        escucha.Stop();
     }
 }
