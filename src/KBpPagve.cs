@@ -11,7 +11,7 @@ namespace KBpPagveBD
     [Guid("7801CDCA-99F2-4BA9-979B-3E4A2C77B48A")]
     public interface IKBpPagve
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStPuerto);
 
         int ProgramLogin(object p_data_in, out Object p_data_out, out string p_txtError);
 
@@ -266,8 +266,8 @@ namespace KBpPagveBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_puerto;
         /// <summary>
         /// User-facing text appended to the exception type name when the session is considered
         /// expired.
@@ -291,7 +291,7 @@ namespace KBpPagveBD
         /// </summary>
         void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
 
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
@@ -301,14 +301,14 @@ namespace KBpPagveBD
         /// Stores the arguments so InicializaServer can rebuild the same endpoint later. Each call
         /// replaces the channel in com and aborts the previous channel.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = pStServidor;
+            g_puerto = pStPuerto;
             if (com != null)
                 ((IClientChannel)com).Abort();
 
-            KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerWcfContract> serviceWrapper = new ServiceWrapper<ServiceReference.IAppServerWcfContract>(valueA, valueB);
+            KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerWcfContract> serviceWrapper = new ServiceWrapper<ServiceReference.IAppServerWcfContract>(pStServidor, pStPuerto);
             com = serviceWrapper.Channel;
         }
 
