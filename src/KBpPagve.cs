@@ -1,6 +1,5 @@
 using System;
 using System.ServiceModel;
-using System.ServiceModel.Channels;
 using KactusDiscovery;
 using System.Runtime.InteropServices;
 
@@ -83,7 +82,7 @@ namespace KBpPagveBD
             // A single non-array value is wrapped into a one-element array. For example, DBNull
             // becomes "" and then { "" }.
             object[] param;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 param = (object[])Params;
             else
             {
@@ -240,7 +239,6 @@ namespace KBpPagveBD
             try
             {
                 com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
-                return;
             }
             catch (FaultException e)
             {
@@ -308,8 +306,7 @@ namespace KBpPagveBD
             if (com != null)
                 ((IClientChannel)com).Abort();
 
-            KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerWcfContract> serviceWrapper = new ServiceWrapper<ServiceReference.IAppServerWcfContract>(pStServidor, pStPuerto);
-            com = serviceWrapper.Channel;
+            com = new ServiceWrapper<ServiceReference.IAppServerWcfContract>(pStServidor, pStPuerto).Channel;
         }
 
         /// <summary>
@@ -452,7 +449,6 @@ namespace KBpPagveBD
                 object[] pDataOUT_int;
                 com.BuscarPathProgramaArreglo(Data_int, pStParams, pStTipUsua, pStCodUsua, out pDataOUT_int);
                 pDataOUT = pDataOUT_int;
-                return;
             }
             catch (FaultException e)
             {
@@ -476,9 +472,7 @@ namespace KBpPagveBD
             try
             {
                 var Data_int = (object[])pDataIN;
-                int resp = com.GenerarRMT(Data_int);
-
-                return resp;
+                return com.GenerarRMT(Data_int);
             }
             catch (FaultException e)
             {
