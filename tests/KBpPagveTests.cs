@@ -8,7 +8,6 @@ using System.ServiceModel;
 using System.Threading;
 using AppServer;
 using KBpPagveBD;
-using KBpPagveBD.ServiceReference;
 using Xunit;
 
 // Each test hosts the stand-in application server on the same port, so they run one after another.
@@ -49,9 +48,7 @@ public class KBpPagveTests : IDisposable
     Corte Cortar()
     {
         host.Close();
-        host = new ServiceHost(typeof(Servidor));
-        host.AddServiceEndpoint(typeof(IAppServerWcfContract), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + Puerto + "/", new Uri("net.tcp://127.0.0.1:" + (Puerto + 1) + "/"));
-        host.Open();
+        host = Servidor.Host(Puerto, Puerto + 1);
         var corte = new Corte(Puerto);
         kb.Set_Appserver("localhost", Puerto.ToString());
         Login("ana");

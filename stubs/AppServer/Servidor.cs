@@ -37,11 +37,12 @@ namespace AppServer
             Thread.Sleep(Timeout.Infinite);
         }
 
-        public static ServiceHost Host(int port)
+        /// <summary>Serves on net.tcp://localhost:port/, listening on listenPort (port when none is given).</summary>
+        public static ServiceHost Host(int port, int? listenPort = null)
         {
             var host = new ServiceHost(typeof(Servidor));
             // Mono's listener for "localhost" takes every address; the listen URI keeps it on loopback.
-            host.AddServiceEndpoint(typeof(IAppServerWcfContract), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/", new Uri("net.tcp://127.0.0.1:" + port + "/"));
+            host.AddServiceEndpoint(typeof(IAppServerWcfContract), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/", new Uri("net.tcp://127.0.0.1:" + (listenPort ?? port) + "/"));
             host.Open();
             return host;
         }
